@@ -23,6 +23,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
     using Torritix.SupportAssist.Client.Utilities.Contracts;
     using ApplicationLogger = Torritix.SupportAssist.Client.Utilities.StateLogger.StateLogger;
     using InstallerConstants = Torritix.SupportAssist.Client.Utilities.StateLogger.InstallerConstants;
+    using static Torritix.SupportAssist.Client.AutoUpdateUtilities.AutoUpdateConstants;
 
     /// <summary>
     /// Implementation of <see cref="IDeploymentManager"/>
@@ -47,7 +48,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
         /// <summary>
         /// Common logger object for logging framework
         /// </summary>
-        private static readonly ILogger Logger = DmLogManager.GetLogger(typeof(DeploymentManager));
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(DeploymentManager));
 
         /// <summary>
         /// Object for AutoReset class
@@ -320,10 +321,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 return false;
             }
 
-            // Rebuilt from the unstripped DownloadFileName, while DownloadDotNetDesktopRuntime
-            // saves under Path.GetFileName of it. The two paths agree only when the name has no
-            // directory part.
-            var filePath = Path.Combine(GetTempPath(), "DeploymentManager", dotnetCatalogInfo.DownloadFileName);
+            var filePath = Path.Combine(GetTempPath(), "DeploymentManager", Path.GetFileName(dotnetCatalogInfo.DownloadFileName));
             var installStatus = InstallDotNetDesktopRuntime(filePath);
             if (!installStatus.IsInstallSuccess)
             {

@@ -39,5 +39,15 @@ namespace Torritix.SupportAssist.Client.Utilities
                 return fallback;
             }
         }
+
+        /// <summary>
+        /// Reads a version from its text.
+        /// </summary>
+        /// <param name="version">Version text</param>
+        /// <returns>The version, or a zero version when the text is not one</returns>
+        public static Version ConvertStringToVersion(string version)
+        {
+            return Version.TryParse(version, out var result) ? result : new Version(0, 0);
+        }
     }
 }
