@@ -141,12 +141,12 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
         [ExcludeFromCodeCoverage]
         private static string BuildArguments(string[] args)
         {
-            // Each argument is added without quotes, so an argument containing spaces splits into
-            // several. For example, {"/a", "b c"} becomes "/a b c ".
+            // An argument containing spaces is quoted so that it stays one argument. For example,
+            // {"/a", "b c"} becomes "/a \"b c\" ".
             StringBuilder arguments = new StringBuilder();
             foreach (string arg in args)
             {
-                arguments.Append(arg);
+                arguments.Append(arg.Contains(" ") ? "\"" + arg + "\"" : arg);
                 arguments.Append(" ");
             }
             return arguments.ToString();
