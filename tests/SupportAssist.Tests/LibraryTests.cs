@@ -127,19 +127,36 @@ namespace SupportAssist.Tests
         public void ServerCertificate_NameAndChainChecks()
         {
             var folder = NewFolder();
-            var pem = Path.Combine(folder, "server.pem");
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=portal.example.org -addext subjectAltName=DNS:api.torritix.com -keyout {folder}/server.key -out {pem}");
-            var certificate = new X509Certificate2(pem);
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=TestRoot -addext basicConstraints=critical,CA:TRUE -keyout {folder}/ca.key -out {folder}/ca.pem");
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=portal.example.org -addext subjectAltName=DNS:api.torritix.com -CA {folder}/ca.pem -CAkey {folder}/ca.key -keyout {folder}/server.key -out {folder}/server.pem");
+            var certificate = new X509Certificate2(Path.Combine(folder, "server.pem"));
 
             // The common name fails the list but the subject alternative name passes.
             Assert.True(new ValidateCnName().ValidateSubject(certificate, [".torritix.com"]));
             Assert.False(new ValidateCnName().ValidateSubject(certificate, [".microsoft.com"]));
             Assert.Throws<ArgumentNullException>(() => new ValidateCnName().ValidateSubject(certificate, null));
 
-            // A self-signed certificate is no valid chain, whatever its names.
             var utility = new CertificateUtility();
-            Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None));
-            Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.RemoteCertificateNameMismatch));
+            var root = new X509Certificate2(Path.Combine(folder, "ca.pem"));
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(root);
+                try
+                {
+                    // In production the chain must verify with its revocation check, which no CRL answers here.
+                    Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None));
+                    File.WriteAllText("applicationSettings.json", "{\"Build\":\"DEV\"}");
+                    Assert.True(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None));
+                    Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.RemoteCertificateNameMismatch));
+                    Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None, [".microsoft.com"]));
+                }
+                finally
+                {
+                    store.Remove(root);
+                    File.Delete("applicationSettings.json");
+                }
+            }
         }
 
         [Fact]
