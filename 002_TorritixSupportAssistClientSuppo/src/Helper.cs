@@ -20,7 +20,7 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
             {
                 // Only a non-null stream is used, so an unknown resource name writes nothing and
                 // throws nothing.
-                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
+                using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
 
                 if (stream != null)
                 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
 {
@@ -141,12 +142,14 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
         [ExcludeFromCodeCoverage]
         private static string BuildArguments(string[] args)
         {
-            // An argument containing spaces is quoted so that it stays one argument. For example,
-            // {"/a", "b c"} becomes "/a \"b c\" ".
+            // An empty argument, or one holding a space, tab or quote, is quoted so that it stays one
+            // argument: its quotes are escaped, and backslashes before a quote or the closing quote
+            // are doubled. For example, the arguments /a and b c\ become: /a "b c\\"
             StringBuilder arguments = new StringBuilder();
             foreach (string arg in args)
             {
-                arguments.Append(arg.Contains(" ") ? "\"" + arg + "\"" : arg);
+                arguments.Append(arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0 ? arg
+                    : "\"" + Regex.Replace(Regex.Replace(arg, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"");
                 arguments.Append(" ");
             }
             return arguments.ToString();

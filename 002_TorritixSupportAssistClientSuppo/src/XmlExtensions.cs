@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -5,6 +7,11 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
 {
     public static class XmlExtensions
     {
+        /// <summary>
+        /// Serializers by type: this constructor builds a new serialization assembly on each call.
+        /// </summary>
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
+
         #region Public methods
 
         /// <summary>
@@ -19,7 +26,7 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
             {
                 // Nested types are registered so that members whose types are declared inside T
                 // can be deserialized.
-                XmlSerializer serializer = new XmlSerializer(typeof(T), typeof(T).GetNestedTypes());
+                XmlSerializer serializer = serializers.GetOrAdd(typeof(T), type => new XmlSerializer(type, type.GetNestedTypes()));
                 using (StringReader reader = new StringReader(input))
                 {
                     value = (T)serializer.Deserialize(reader);

@@ -19,6 +19,8 @@ namespace SupportAssist.Tests
 {
     public class LibraryTests
     {
+        private static readonly string SettingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationSettings.json");
+
         internal static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "sa-test-" + Guid.NewGuid().ToString("N"));
@@ -110,16 +112,21 @@ namespace SupportAssist.Tests
             Assert.False(utility.IsValidUrl("http://downloads.torritix.com/catalog.cab"));
             Assert.False(utility.IsValidUrl("https://downloads.example.org/catalog.cab"));
             Assert.False(utility.IsValidUrl("not a url"));
-            // The partner domain is trusted only outside production.
+            // The partner domain is trusted only outside production, which the application's own settings file declares.
             Assert.False(utility.ValidateDomain("https://a.partnerhub.example/"));
+            var workingFolder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = NewFolder();
             File.WriteAllText("applicationSettings.json", "{\"Build\":\"DEV\"}");
             try
             {
+                Assert.False(utility.ValidateDomain("https://a.partnerhub.example/"));
+                File.WriteAllText(SettingsFile, "{\"Build\":\"DEV\"}");
                 Assert.True(utility.ValidateDomain("https://a.partnerhub.example/"));
             }
             finally
             {
-                File.Delete("applicationSettings.json");
+                Environment.CurrentDirectory = workingFolder;
+                File.Delete(SettingsFile);
             }
         }
 
@@ -134,6 +141,7 @@ namespace SupportAssist.Tests
             // The common name fails the list but the subject alternative name passes.
             Assert.True(new ValidateCnName().ValidateSubject(certificate, [".torritix.com"]));
             Assert.False(new ValidateCnName().ValidateSubject(certificate, [".microsoft.com"]));
+            Assert.False(new ValidateCnName().ValidateSubject(certificate, ["pi.torritix.com"]));
             Assert.Throws<ArgumentNullException>(() => new ValidateCnName().ValidateSubject(certificate, null));
 
             var utility = new CertificateUtility();
@@ -146,15 +154,16 @@ namespace SupportAssist.Tests
                 {
                     // In production the chain must verify with its revocation check, which no CRL answers here.
                     Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None));
-                    File.WriteAllText("applicationSettings.json", "{\"Build\":\"DEV\"}");
+                    File.WriteAllText(SettingsFile, "{\"Build\":\"DEV\"}");
                     Assert.True(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None));
+                    Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None, ["tal.example.org"]));
                     Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.RemoteCertificateNameMismatch));
                     Assert.False(utility.ValidateUrlCertificate(certificate, SslPolicyErrors.None, [".microsoft.com"]));
                 }
                 finally
                 {
                     store.Remove(root);
-                    File.Delete("applicationSettings.json");
+                    File.Delete(SettingsFile);
                 }
             }
         }
@@ -203,6 +212,13 @@ namespace SupportAssist.Tests
 
             Assert.True(xml.TryXmlDeserialize(out DCSA_Summary_LogSoftware_InventoryUpdate copy));
             Assert.Equal("Torritix", copy.Publisher);
+            // Repeated parsing reuses one serializer rather than loading a new assembly each time.
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies().Length;
+            for (var i = 0; i < 20; i++)
+            {
+                xml.TryXmlDeserialize(out copy);
+            }
+            Assert.True(AppDomain.CurrentDomain.GetAssemblies().Length < assemblies + 5);
             Assert.False("<broken".TryXmlDeserialize(out copy));
             Assert.Null(copy);
 

@@ -41,9 +41,9 @@ namespace SupportAssist.Tests
             Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=TestRoot -addext basicConstraints=critical,CA:TRUE -keyout {folder}/ca.key -out {folder}/ca.pem");
             var unsigned = Path.Combine(folder, "unsigned.exe");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SupportAssistInstallerWrapper.exe"), unsigned);
-            foreach (var signer in new[] { "Torritix Inc.", "Contoso Ltd" })
+            foreach (var signer in new[] { "Torritix Inc.", "Contoso Ltd", "Torritix Inc. Imitation" })
             {
-                var name = signer.Split(' ')[0];
+                var name = signer.Replace(" ", "").Replace(".", "");
                 Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN={signer}\" -CA {folder}/ca.pem -CAkey {folder}/ca.key "
                     + $"-addext extendedKeyUsage=codeSigning -addext keyUsage=digitalSignature -keyout {folder}/{name}.key -out {folder}/{name}.pem");
                 Run("osslsigncode", $"sign -certs {folder}/{name}.pem -key {folder}/{name}.key -in {unsigned} -out {folder}/{name}.exe");
@@ -51,10 +51,12 @@ namespace SupportAssist.Tests
 
             Environment.SetEnvironmentVariable("WINTRUST_CAFILE", Path.Combine(folder, "ca.pem"));
             var utility = new CertificateUtility();
-            Assert.True(utility.ValidateFileCertificate(Path.Combine(folder, "Torritix.exe")));
+            Assert.True(utility.ValidateFileCertificate(Path.Combine(folder, "TorritixInc.exe")));
             Assert.False(utility.ValidateFileCertificate(unsigned));
-            Assert.True(utility.IsExecutableFileTrusted(Path.Combine(folder, "Contoso.exe")));
-            Assert.False(utility.ValidateFileCertificate(Path.Combine(folder, "Contoso.exe")));
+            Assert.True(utility.IsExecutableFileTrusted(Path.Combine(folder, "ContosoLtd.exe")));
+            Assert.False(utility.ValidateFileCertificate(Path.Combine(folder, "ContosoLtd.exe")));
+            // A name that only begins with a listed subject is another signer.
+            Assert.False(utility.ValidateFileCertificate(Path.Combine(folder, "TorritixIncImitation.exe")));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace SupportAssist.Tests
         private static string RunWrapper(string tempFolder, string msiLog, params string[] args)
         {
             var eventLog = NewFolder();
-            var startInfo = new ProcessStartInfo("mono", "SupportAssistInstallerWrapper.exe " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            var startInfo = new ProcessStartInfo("mono", "SupportAssistInstallerWrapper.exe " + string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\") + "\"")))
             {
                 UseShellExecute = false,
                 WorkingDirectory = WrapperFolder
@@ -43,7 +43,8 @@ namespace SupportAssist.Tests
             var msiLog = Path.Combine(NewFolder(), "msiexec.log");
             var source = Path.Combine(NewFolder(), "My Folder");
 
-            RunWrapper(temp, msiLog, "TRANSFORMS=custom.mst", "DEPLOYMENTKEY=abc123", "SOURCE=" + source);
+            // A folder with a space and a closing backslash stays one argument on its way.
+            RunWrapper(temp, msiLog, "TRANSFORMS=custom.mst", "DEPLOYMENTKEY=abc123", "SOURCE=" + source, "INSTALLDIR=" + source + "\\");
 
             Assert.Equal($"msiexec install {Path.Combine(temp, "SupportAssistAgent.msi")} TRANSFORMS=custom.mst DEPLOYMENTKEY=abc123 SOURCE={source}", File.ReadAllText(msiLog).Trim());
             Assert.DoesNotContain(Directory.GetDirectories(temp), folder => Guid.TryParse(Path.GetFileName(folder), out _));

@@ -347,7 +347,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
         {
             try
             {
-                var readStream = GetType().Assembly.GetManifestResourceStream(resource);
+                using var readStream = GetType().Assembly.GetManifestResourceStream(resource);
                 if (readStream != null)
                 {
                     // The whole resource is buffered in memory. The cast limits it to int length.
@@ -775,7 +775,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 }
 
                 //validating the installed version is not less than the version which to be validated.
-                if (xList.Any() && xList.Any(x => x.Major == versionToBeValidated.Major && x.Build >= versionToBeValidated.Build))
+                if (xList.Any() && xList.Any(x => x.Major == versionToBeValidated.Major && x >= versionToBeValidated))
                     return false;
             }
 

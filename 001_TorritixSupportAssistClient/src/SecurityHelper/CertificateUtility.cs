@@ -96,8 +96,9 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
                 {
                     //Check if Non prod app and not production build.
                     //To handle the non signed binary in non release environment.
+                    //The settings file is read from the application's own folder, not the working folder.
 
-                    string json = File.ReadAllText("applicationSettings.json");
+                    string json = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationSettings.json"));
                     AppSettingConfig config = JsonSerializer.Deserialize<AppSettingConfig>(json);
                     return string.Equals(config.Build, "PROD", StringComparison.InvariantCultureIgnoreCase);
                 }
@@ -208,7 +209,7 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
             bool isValidCName = false;
             if (!string.IsNullOrEmpty(commonName))
             {
-                isValidCName = allowedCnList.Any(x => commonName.EndsWith(x, StringComparison.InvariantCultureIgnoreCase));
+                isValidCName = allowedCnList.Any(x => ValidateCnName.IsAllowedName(commonName, x));
             }
 
             if(!isValidCName)
@@ -288,8 +289,6 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
                     if (!string.IsNullOrWhiteSpace(certificateSubject))
                     {
                         isValidSubject = string.Equals(certificateSubjectName, certificateSubject, StringComparison.InvariantCulture);
-                        if (!isValidSubject)
-                            isValidSubject = certificateSubject.StartsWith($"{certificateSubjectName} ", StringComparison.InvariantCulture);
 
                         if (isValidSubject)
                         {

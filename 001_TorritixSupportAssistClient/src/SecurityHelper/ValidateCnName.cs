@@ -41,7 +41,19 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
             }
 
             return names.Any(name => !string.IsNullOrEmpty(name)
-                && commonNameList.Any(x => !string.IsNullOrEmpty(x) && name.EndsWith(x, StringComparison.InvariantCultureIgnoreCase)));
+                && commonNameList.Any(x => !string.IsNullOrEmpty(x) && IsAllowedName(name, x)));
+        }
+
+        /// <summary>
+        /// Whether the name is the allowed name or lies under it, at a label boundary.
+        /// </summary>
+        /// <param name="name">Name from the certificate</param>
+        /// <param name="allowedName">Allowed name; one that starts with a dot matches only names under it</param>
+        /// <returns>True if the name is allowed; otherwise false.</returns>
+        internal static bool IsAllowedName(string name, string allowedName)
+        {
+            return string.Equals(name, allowedName, StringComparison.InvariantCultureIgnoreCase)
+                || name.EndsWith(allowedName.StartsWith(".") ? allowedName : "." + allowedName, StringComparison.InvariantCultureIgnoreCase);
         }
 
     }

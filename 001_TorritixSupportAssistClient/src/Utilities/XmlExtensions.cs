@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -20,6 +21,11 @@ namespace Torritix.SupportAssist.Client.Utilities
         /// This is the logger
         /// </summary>
         private static readonly ILogger logger = LogManager.GetLogger(typeof(XmlExtensions));
+
+        /// <summary>
+        /// Deserializers by type: this constructor builds a new serialization assembly on each call
+        /// </summary>
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> deserializers = new ConcurrentDictionary<Type, XmlSerializer>();
         #endregion
 
         #region Public Methods
@@ -84,7 +90,7 @@ namespace Torritix.SupportAssist.Client.Utilities
             {
                 // Nested types of T are passed as extra types so that they can also be
                 // deserialized.
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(T), typeof(T).GetNestedTypes());
+                XmlSerializer xmlSerializer = deserializers.GetOrAdd(typeof(T), type => new XmlSerializer(type, type.GetNestedTypes()));
 
                 if (removeNamespaces)
                 {

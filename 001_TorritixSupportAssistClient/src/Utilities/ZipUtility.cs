@@ -45,7 +45,7 @@ namespace Torritix.SupportAssist.Client.Utilities
             string zipFolderPath = rootDir + ".zip";
 
             //Opening the package class to zip the files
-            using (Package package = Package.Open(ExtensionUtility.ToSafeFileName(zipFolderPath), FileMode.OpenOrCreate))
+            using (Package package = Package.Open(ExtensionUtility.ToSafeFileName(zipFolderPath), FileMode.Create))
             {
                 //Obtaining all the files recursively in the specified folder and adding it to the package object for compression
                 foreach (string fileName in DirectoryUtility.GetFiles(rootDir, "*.*", SearchOption.AllDirectories))
@@ -127,13 +127,12 @@ namespace Torritix.SupportAssist.Client.Utilities
         /// <returns></returns>
         public static string CompressFile(string filePath, string rootDir)
         {
-            // The time-stamped name has a resolution of one second, so two calls in the same
-            // second open the same package. CreatePart then throws because the part already
-            // exists.
-            string zipFolderPath = rootDir + "\\CustomerUpload_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip";
+            // The time stamp goes down to the millisecond, and an existing package is never
+            // reopened, so separate calls never add to each other's zip.
+            string zipFolderPath = rootDir + "\\CustomerUpload_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".zip";
 
             //Opening the package class to zip the files
-            using (Package package = Package.Open(ExtensionUtility.ToSafeFileName(zipFolderPath), FileMode.OpenOrCreate))
+            using (Package package = Package.Open(ExtensionUtility.ToSafeFileName(zipFolderPath), FileMode.CreateNew))
             {
                 //Replacing spaces from the file name
                 string modifiedFileName = filePath.Replace(' ', '_');
@@ -165,9 +164,10 @@ namespace Torritix.SupportAssist.Client.Utilities
                     {
                         try
                         {
-                            // CreateFromDirectory throws if destinationFile already exists. A
-                            // partial file left by a failed attempt can therefore make the later
-                            // retries fail too.
+                            // CreateFromDirectory throws if destinationFile already exists, so a
+                            // file left there, by a failed attempt or before the call, is replaced.
+                            if (File.Exists(destinationFile))
+                                File.Delete(destinationFile);
                             ZipFile.CreateFromDirectory(sourceDirectory, destinationFile, CompressionLevel.Optimal, false);
                             // Reopening the archive checks that the written zip can be read back.
                             ZipFile.OpenRead(destinationFile).Dispose();
