@@ -137,7 +137,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 {
                     // The target file goes straight into the temp folder, under the name produced
                     // by Helper.GetFileName from the resource name.
-                    var fileName = Path.Combine(System.IO.Path.GetTempPath(), Helper.GetFileName(resource, '.'));
+                    var fileName = Path.Combine(Path.GetTempPath(), Helper.GetFileName(resource, '.'));
                     GetEmbeddedResource(resource, fileName);
 
                     // keep track of the MSI file names to clean up later
@@ -163,7 +163,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                     == "Consumer";
                 if (isConsumer)
                 {
-                    string productid = Helper.GetSuppostAssistInstalledPackageId("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\");
+                    string productid = Helper.GetSupportAssistInstalledPackageId("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\");
                     if (!string.IsNullOrEmpty(productid))
                     {
                         // /X removes the product by its code, without UI and without restarting.
@@ -216,25 +216,25 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 if (!string.IsNullOrWhiteSpace(mstFileName) && !string.IsNullOrWhiteSpace(deploymentKey))
                 {
                     //using quotes around the file name to support spaces and apostrophe in file path. ( )
-                    installationCommand = " /i " + "\"" + msiFileName + "\" "
-                                          + "TRANSFORMS" + "=\"" + mstFileName + "\"" +" DEPLOYMENTKEY=\"" + deploymentKey.Replace("\"", "\"\"") + "\"";
+                    installationCommand = " /i \"" + msiFileName + "\" "
+                                          + "TRANSFORMS=\"" + mstFileName + "\" DEPLOYMENTKEY=\"" + deploymentKey.Replace("\"", "\"\"") + "\"";
                 }
                 else
                 {
                     //using quotes around the file name to support spaces and apostrophe in file path. ( )
-                    installationCommand = " /i " + "\"" + msiFileName + "\"";
+                    installationCommand = " /i \"" + msiFileName + "\"";
 
                 }
 
                 if (!string.IsNullOrWhiteSpace(source))
                 {
-                    installationCommand += " SOURCE" + "=\"" + source.Replace("\"", "\"\"") + "\"";
+                    installationCommand += " SOURCE=\"" + source.Replace("\"", "\"\"") + "\"";
                 }
 
-                string logFilePath = System.IO.Path.Combine(Helper.GetSystemTempFolderPath(), "SupportAssistInstallation.log");
+                string logFilePath = Path.Combine(Helper.GetSystemTempFolderPath(), "SupportAssistInstallation.log");
                 // /l+ appends to the existing log rather than overwriting it, so repeated runs
                 // accumulate in one file.
-                installationCommand += " /l+" + " \"" + logFilePath +"\""+ " /qn";
+                installationCommand += " /l+ \"" + logFilePath + "\" /qn";
                 int exitCode = ServiceWindowLauncher.StartProcess(Path.Combine(Environment.SystemDirectory, "msiexec.exe"), installationCommand);
                 // The two reboot codes count as success as well as plain success.
                 if (exitCode == (int)ExitCode.Success || exitCode == (int)ExitCode.SuccessWithReboot
@@ -269,7 +269,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
             // Only the first extracted MSI is deleted, even if more than one was extracted.
             fileList.Add(GetEmbeddedMsiFileName());
             Helper.DeleteFiles(fileList.ToArray());
-            string certFolderPath = Path.Combine(System.IO.Path.GetTempPath(), "SACB");
+            string certFolderPath = Path.Combine(Path.GetTempPath(), "SACB");
             if (Directory.Exists(certFolderPath))
                 Directory.Delete(certFolderPath,true);
         }
@@ -336,14 +336,14 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
             return true;
         }
 
-            #region private Methods
+        #region private Methods
 
-            /// <summary>
-            /// Get the Embedded Resource
-            /// </summary>
-            /// <param name="resource">The value for resource</param>
-            /// <param name="binaryPath">The value for binary Path</param>
-            private void GetEmbeddedResource(string resource, string binaryPath)
+        /// <summary>
+        /// Get the Embedded Resource
+        /// </summary>
+        /// <param name="resource">The value for resource</param>
+        /// <param name="binaryPath">The value for binary Path</param>
+        private void GetEmbeddedResource(string resource, string binaryPath)
         {
             try
             {
@@ -382,7 +382,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 // Instruct the event viewer object to record the events.
                 _consumerUninstallEventWatcher.Enabled = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure to subscribe ends the whole process with the unknown-error code.
                 Environment.Exit(Convert.ToInt32(EErrorCode.UnKnownError));
@@ -426,7 +426,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                     _autoResetEvent.Set();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Environment.Exit(Convert.ToInt32(EErrorCode.UnKnownError));
             }
@@ -523,9 +523,9 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 Logger.Info("Downloading Catalog file");
 
                 string catalogFileUrl = AutoUpdateConstants.DeploymentPackageManagerCabDownloadPath;
-                string fileName = System.IO.Path.GetFileName(catalogFileUrl);
-                string artifactPath = System.IO.Path.Combine(GetTempPath(), "DeploymentManager");
-                string catalogFilePath = System.IO.Path.Combine(artifactPath, fileName);
+                string fileName = Path.GetFileName(catalogFileUrl);
+                string artifactPath = Path.Combine(GetTempPath(), "DeploymentManager");
+                string catalogFilePath = Path.Combine(artifactPath, fileName);
 
                 //Downloading the catalog file
                 DownloadFiles(catalogFileUrl, catalogFilePath);
@@ -585,14 +585,13 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 Directory.CreateDirectory(tempFolderPath);
                 string fileName = Path.GetFileName(dotnetCatalogInfo.DownloadFileName);
                 string artifactPath = Path.Combine(GetTempPath(), "DeploymentManager");
-                string dotnetFilePath = System.IO.Path.Combine(artifactPath, fileName);
+                string dotnetFilePath = Path.Combine(artifactPath, fileName);
 
                 //Downloading the dotnet runtime installer
                 DownloadFiles(dotnetCatalogInfo.DownloadURL, dotnetFilePath);
 
                 //On Download failure try to retry the download using impersonate identity.
                 if (!downloadResult)
-
                 {
                     Logger.Info($"Download of {dotnetCatalogInfo.DownloadURL} has been failed in first retry hence starting download again with user impersonate");
                     var identity = ServiceWindowLauncher.GetImpersonatedIdentity(isLoginRequired: true);
@@ -766,16 +765,16 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
             if (regkey != null)
             {
                 var installedVersionList = regkey.GetValueNames();
-                var xList = new List<Version>();
+                var installedVersions = new List<Version>();
                 //Get list of framework installed
                 foreach (var installedVersion in installedVersionList)
                 {
                     // Each value name under the key is read as an installed version string.
-                    xList.Add(ExtensionUtility.ConvertStringToVersion(installedVersion));
+                    installedVersions.Add(ExtensionUtility.ConvertStringToVersion(installedVersion));
                 }
 
                 //validating the installed version is not less than the version which to be validated.
-                if (xList.Any() && xList.Any(x => x.Major == versionToBeValidated.Major && x >= versionToBeValidated))
+                if (installedVersions.Any() && installedVersions.Any(x => x.Major == versionToBeValidated.Major && x >= versionToBeValidated))
                     return false;
             }
 
@@ -828,7 +827,7 @@ namespace Torritix.SupportAssist.Client.DeploymentManager
                 // path leaves it false.
                 downloadResult = false;
 
-                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(localDownloadPath));
+                Directory.CreateDirectory(Path.GetDirectoryName(localDownloadPath));
 
                 // Headers.Add runs on every call against the reused client.
                 WebClient.Headers.Add("user-agent", string.Format(ApplicationProperties.UserAgentValue,

@@ -52,7 +52,7 @@ namespace Torritix.Services.SupportAssist.DeploymentManager
         /// </summary>
         /// <param name="uninstallKeyPath">The uninstall key path</param>
         /// <returns>The product code, or an empty string</returns>
-        public static string GetSuppostAssistInstalledPackageId(string uninstallKeyPath)
+        public static string GetSupportAssistInstalledPackageId(string uninstallKeyPath)
         {
             using (var uninstallKey = GetSupportAssistRegistryKey(uninstallKeyPath))
             {
