@@ -46,9 +46,8 @@ namespace Torritix.SupportAssist.Client.Logger
 
                 foreach (IAppender appender in hierarchy.Root.Appenders)
                 {
-                    if (appender is FileAppender)
+                    if (appender is FileAppender fileAppender)
                     {
-                        FileAppender fileAppender = (FileAppender)appender;
                         fileAppender.File = appLog4NetPath;
                         fileAppender.AppendToFile = true;
                         fileAppender.ActivateOptions();

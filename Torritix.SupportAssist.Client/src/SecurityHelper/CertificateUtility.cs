@@ -78,7 +78,7 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
             bool isValidated = false;
             if (IsExecutableFileTrusted(filePath))
             {
-                isValidated = CertificateUtility.ValidateCertificateSubject(requiredCertificateSubjectList, filePath);
+                isValidated = ValidateCertificateSubject(requiredCertificateSubjectList, filePath);
             }
 
             return isValidated;
@@ -133,7 +133,7 @@ namespace Torritix.SupportAssist.Client.SecurityHelper
                 wintrustData.cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA));
                 wintrustData.dwUIChoice = WTD_UI_NONE;
                 wintrustData.dwUnionChoice = WTD_CHOICE_FILE;
-                wintrustData.fdwRevocationChecks = 0; // No revocation checking
+                wintrustData.fdwRevocationChecks = WTD_REVOKE_NONE;
                 wintrustData.pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
                 Marshal.StructureToPtr(fileInfo, wintrustData.pFile, false);
                 try

@@ -29,8 +29,8 @@ namespace Torritix.SupportAssist.Client.Utilities
                 var scope = new ManagementScope($@"\\{HostName}\root\WMI");
                 scope.Connect();
 
-                var q = new ObjectQuery("SELECT * FROM MSSmBios_RawSMBiosTables");
-                var searcher = new ManagementObjectSearcher(scope, q);
+                var query = new ObjectQuery("SELECT * FROM MSSmBios_RawSMBiosTables");
+                var searcher = new ManagementObjectSearcher(scope, query);
                 var collection = searcher.Get();
 
                 //Read the raw SMBIOS data reference
@@ -68,11 +68,11 @@ namespace Torritix.SupportAssist.Client.Utilities
                                     break;
                                 }
                             }
-                            catch (Exception msg)
+                            catch (Exception ex)
                             {
                                 // A structure that fails to parse is logged and skipped, and the
                                 // stream position is left wherever the failed read stopped.
-                                _log.Error("Error in parsing: " + msg.Message);
+                                _log.Error("Error in parsing: " + ex.Message);
                             }
                         }
                     }
@@ -227,7 +227,7 @@ namespace Torritix.SupportAssist.Client.Utilities
                 // Only string-type fields are supported. The header byte at this offset is a
                 // 1-based string number.
                 var strIndex = structure.Header[offset];
-                returnValue = (string)Convert.ChangeType(structure.GetStringByIndex(strIndex), typeof(string));
+                returnValue = structure.GetStringByIndex(strIndex);
             }
             else
             {
@@ -248,7 +248,7 @@ namespace Torritix.SupportAssist.Client.Utilities
             var serialNumber = GetValueByOffset(baseBoardStructure, 0x7, 0x1);
 
             //If serial number is null or empty
-            return string.IsNullOrEmpty(serialNumber) || serialNumber.Length <= 2 ? new List<string>() : serialNumber.Split(_serialNumberDelimiters)?.ToList();
+            return string.IsNullOrEmpty(serialNumber) || serialNumber.Length <= 2 ? new List<string>() : serialNumber.Split(_serialNumberDelimiters).ToList();
         }
         #endregion Private methods
 

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.IO.Packaging;
 using System.Linq;
 using System.Text;
-using Torritix.SupportAssist.Client.Utilities;
 using Torritix.SupportAssist.Client.Logger;
 
 namespace Torritix.SupportAssist.Client.Utilities
@@ -20,7 +19,7 @@ namespace Torritix.SupportAssist.Client.Utilities
         /// <summary>
         /// Keys match file extensions exactly, with case mattering, so ".XML" gets no content type.
         /// </summary>
-        private static Dictionary<string, string> fileDict = new Dictionary<string, string>
+        private static Dictionary<string, string> contentTypesByExtension = new Dictionary<string, string>
         {
             { ".xml", "text/xml" },
             { ".txt", "text/plain" },
@@ -63,9 +62,9 @@ namespace Torritix.SupportAssist.Client.Utilities
                     if (!package.PartExists(PackUriHelper.CreatePartUri(relativeUri)))
                     {
                         PackagePart packagePart = package.CreatePart(PackUriHelper.CreatePartUri(relativeUri), contentType, CompressionOption.Maximum);
-                        byte[] fileStream = FileUtility.GetByteStream(fileName);
+                        byte[] fileBytes = FileUtility.GetByteStream(fileName);
                         // The whole file is loaded into memory before it is written to the part.
-                        packagePart.GetStream().Write(fileStream, 0, fileStream.Length);
+                        packagePart.GetStream().Write(fileBytes, 0, fileBytes.Length);
                     }
                 }
             }
@@ -85,7 +84,7 @@ namespace Torritix.SupportAssist.Client.Utilities
 
             string fileExtension = Path.GetExtension(fileName);
 
-            if (!string.IsNullOrEmpty(fileExtension) && fileDict.TryGetValue(fileExtension, out string contentType))
+            if (!string.IsNullOrEmpty(fileExtension) && contentTypesByExtension.TryGetValue(fileExtension, out string contentType))
                 return contentType;
             else
                 return string.Empty;
@@ -142,8 +141,8 @@ namespace Torritix.SupportAssist.Client.Utilities
                 string contentType = GetContentType(filePath);
 
                 PackagePart packagePart = package.CreatePart(PackUriHelper.CreatePartUri(relativeUri), contentType, CompressionOption.Maximum);
-                byte[] fileStream = FileUtility.GetByteStream(filePath);
-                packagePart.GetStream().Write(fileStream, 0, fileStream.Length);
+                byte[] fileBytes = FileUtility.GetByteStream(filePath);
+                packagePart.GetStream().Write(fileBytes, 0, fileBytes.Length);
             }
 
             return zipFolderPath;
