@@ -16,11 +16,7 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
             // or finally block.
             try
             {
-                string source = "SupportAssist";
-                EventLog eventLog = new EventLog();
-                eventLog.Source = source;
-
-                using (EventLog log = eventLog)
+                using (EventLog log = new EventLog { Source = "SupportAssist" })
                 {
                     // The exception text is appended only when an exception with a non-empty
                     // message is given; otherwise the bare message is written.

@@ -64,7 +64,7 @@ namespace Torritix.SupportAssist.Client.SupportAssistInstallerWrapper
                 if (predefinedArguments?.Contains("location") == true)
                 {
                     string deploymentManagerLocation = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-                    processStartInfo.Arguments = $"{processStartInfo.Arguments} \"{"--location=" + deploymentManagerLocation}\" ";
+                    processStartInfo.Arguments = $"{processStartInfo.Arguments} \"--location={deploymentManagerLocation}\" ";
                 }
 
                 // Blocking until exit keeps the extracted files in place while the deployment
